@@ -50,7 +50,7 @@ namespace PAN1760A_Unzipper
 
         /// <summary>
         /// Expected MD5 digest of SdkFileName. Changing the SDK file means updating this,
-        /// SdkFileName, and the names written into the log strings.
+        /// SdkFileName, and the SDK folder name in the entry paths.
         /// </summary>
         byte[] SdkMd5Sum = new byte[] { 0x8e, 0xac, 0x0e, 0x61, 0x93, 0x50, 0x8c, 0x1f, 0x1e, 0x98, 0x88, 0xdc, 0x37, 0x2a, 0x15, 0x94 };
 
@@ -68,11 +68,11 @@ namespace PAN1760A_Unzipper
             // A missing file marks the window done, so the button closes instead of starting work.
             if (!File.Exists(SdkFileName))
             {
-                Log("Could not find 'BT_SDK_v_3_2_0_1.zip'.");
+                Log("Could not find '" + SdkFileName + "'.");
                 SetIsDone();
                 return;
             }
-            Log("Found 'BT_SDK_v_3_2_0_1.zip'.");
+            Log("Found '" + SdkFileName + "'.");
 
             if (!File.Exists(Package.PackageFileName))
             {
@@ -151,7 +151,7 @@ namespace PAN1760A_Unzipper
                 Log("Integrity check failed. Error was '" + e.Message + "'");
                 return SetIsDone();
             }
-            Log("Integrity check of BT_SDK_v_3_2_0_1.zip ok.");
+            Log("Integrity check of " + SdkFileName + " ok.");
 
             try
             {
